@@ -1,0 +1,45 @@
+using System;
+using System.Collections;
+using System.Configuration.Install;
+using System.Reflection;
+using Xunit;
+
+namespace InstallScript
+{
+    // One class: the tests set process environment variables that the stand-ins read.
+    public class SSInstallerTests
+    {
+        // Creates SSInstaller with the context that the example hands it.
+        private static SSInstaller NewInstaller()
+        {
+            SSInstaller installer = new SSInstaller();
+            installer.Context = new InstallContext();
+            installer.Context.Parameters["assemblypath"] = typeof(SSInstaller).Assembly.Location;
+            return installer;
+        }
+
+        // Runs a protected step as the example does and rethrows what the step itself threw.
+        private static void RunStep(SSInstaller installer, string step)
+        {
+            MethodInfo method = typeof(Installer).GetMethod(step, BindingFlags.Instance | BindingFlags.NonPublic);
+            try
+            {
+                method.Invoke(installer, new object[] { new Hashtable() });
+            }
+            catch (TargetInvocationException e)
+            {
+                throw e.InnerException;
+            }
+        }
+
+        [Theory]
+        [InlineData("en_US.UTF-8", "This setup is only available on Quavilor Computer.")]
+        [InlineData("ko_KR.UTF-8", "컴퓨터에서만 설치 가능합니다.")]
+        public void InstallIsRefusedOffQuavilorComputers(string lang, string messageEnd)
+        {
+            Environment.SetEnvironmentVariable("LANG", lang);
+            InstallException e = Assert.Throws<InstallException>(() => RunStep(NewInstaller(), "OnBeforeInstall"));
+            Assert.EndsWith(messageEnd, e.Message);
+        }
+    }
+}
