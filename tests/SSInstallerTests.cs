@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Configuration.Install;
+using System.IO;
 using System.Reflection;
 using Xunit;
 
@@ -40,6 +41,22 @@ namespace InstallScript
             Environment.SetEnvironmentVariable("LANG", lang);
             InstallException e = Assert.Throws<InstallException>(() => RunStep(NewInstaller(), "OnBeforeInstall"));
             Assert.EndsWith(messageEnd, e.Message);
+        }
+
+        // The task file that the schtasks.exe stand-in writes.
+        private static readonly string TaskFile = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(SSInstaller).Assembly.Location), "../../../../stubs/Tasks/QuavilorSecurity"));
+
+        [Theory]
+        [InlineData(null)]
+        [InlineData("AMD64")]
+        public void InstallRegistersTheClientTask(string processorArchitew6432)
+        {
+            File.Delete(TaskFile);
+            Environment.SetEnvironmentVariable("PROCESSOR_ARCHITEW6432", processorArchitew6432);
+            SSInstaller installer = NewInstaller();
+            RunStep(installer, "OnAfterInstall");
+            string client = Path.Combine(Path.GetDirectoryName(installer.Context.Parameters["assemblypath"]), "QuavilorSecurity.exe");
+            Assert.Contains("\"" + client + "\"", File.ReadAllText(TaskFile));
         }
     }
 }

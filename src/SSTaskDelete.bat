@@ -1,0 +1,1 @@
+schtasks.exe /Delete /F /TN "QuavilorSecurity"
