@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Configuration.Install;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using Xunit;
@@ -57,6 +58,41 @@ namespace InstallScript
             RunStep(installer, "OnAfterInstall");
             string client = Path.Combine(Path.GetDirectoryName(installer.Context.Parameters["assemblypath"]), "QuavilorSecurity.exe");
             Assert.Contains("\"" + client + "\"", File.ReadAllText(TaskFile));
+        }
+
+        [Theory]
+        [InlineData("en_US.UTF-8", "Cancel")]
+        [InlineData("ko_KR.UTF-8", "취소")]
+        [InlineData("es_MX.UTF-8", "Cancelar")]
+        [InlineData("pt_BR.UTF-8", "Cancelar")]
+        [InlineData("zh_CN.UTF-8", "取消")]
+        public void UninstallIsCancelledInTheUserLanguageWhenThePasswordIsRefused(string lcMessages, string cancel)
+        {
+            Environment.SetEnvironmentVariable("LC_ALL", null);
+            Environment.SetEnvironmentVariable("LC_MESSAGES", lcMessages);
+            InstallException e = Assert.Throws<InstallException>(() => RunStep(NewInstaller(), "OnBeforeUninstall"));
+            Assert.Equal(cancel, e.Message);
+        }
+
+        [Fact]
+        public void UninstallEndsTheClientAndKeepsTheTaskUntilThePasswordPasses()
+        {
+            SSInstaller installer = NewInstaller();
+            RunStep(installer, "OnAfterInstall");
+            Process client = Process.Start(Path.Combine(Path.GetDirectoryName(installer.Context.Parameters["assemblypath"]), "QuavilorSecurity.exe"));
+            try
+            {
+                Assert.Throws<InstallException>(() => RunStep(installer, "OnBeforeUninstall"));
+                Assert.True(client.WaitForExit(5000));
+                Assert.True(File.Exists(TaskFile));
+            }
+            finally
+            {
+                if (!client.HasExited)
+                {
+                    client.Kill();
+                }
+            }
         }
     }
 }
