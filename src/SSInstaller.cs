@@ -147,6 +147,7 @@ namespace InstallScript
                     foreach (Process process in processes)
                     {
                         process.Kill();
+                        process.Dispose();
                     }
                 }
 
@@ -161,11 +162,13 @@ namespace InstallScript
                 });
 
                 ClientPasswordProc.WaitForExit();
+                int exitCode = ClientPasswordProc.ExitCode;
+                ClientPasswordProc.Dispose();
 
                 // Exit code 1024 is the only value taken as a correct password; any other code,
                 // including a closed or crashed password window, cancels the uninstall by
                 // throwing.
-                if (ClientPasswordProc.ExitCode != 1024)
+                if (exitCode != 1024)
                 {
                     string defaultMsgKey = "S_COMMON_BTN_CANCEL";
                     string defaultMessage = "Cancel";
@@ -186,7 +189,7 @@ namespace InstallScript
 
                 // Task removal runs only after the password check has passed, and its failures are
                 // ignored so the uninstall continues.
-                Process.Start(new ProcessStartInfo
+                using (Process taskDeleteProc = Process.Start(new ProcessStartInfo
                 {
                     FileName = Path.Combine(Environment.SystemDirectory, "cmd.exe"),
                     Arguments = string.Format("/C \"{0}\"", xmlFilePath),
@@ -194,7 +197,10 @@ namespace InstallScript
                     WindowStyle = ProcessWindowStyle.Hidden,
                     CreateNoWindow = true,
                     UseShellExecute = false
-                }).WaitForExit();
+                }))
+                {
+                    taskDeleteProc.WaitForExit();
+                }
             }
             catch
             {
