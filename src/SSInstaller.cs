@@ -189,7 +189,7 @@ namespace InstallScript
 
                 // Task removal runs only after the password check has passed, and its failures are
                 // ignored so the uninstall continues.
-                using (Process taskDeleteProc = Process.Start(new ProcessStartInfo
+                Process.Start(new ProcessStartInfo
                 {
                     FileName = Path.Combine(Environment.SystemDirectory, "cmd.exe"),
                     Arguments = string.Format("/C \"{0}\"", xmlFilePath),
@@ -197,10 +197,7 @@ namespace InstallScript
                     WindowStyle = ProcessWindowStyle.Hidden,
                     CreateNoWindow = true,
                     UseShellExecute = false
-                }))
-                {
-                    taskDeleteProc.WaitForExit();
-                }
+                }).WaitForExit();
             }
             catch
             {
