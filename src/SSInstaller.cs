@@ -106,12 +106,12 @@ namespace InstallScript
         {
             // This variable is set only when a 32-bit process runs on 64-bit Windows, so the flag
             // is true there and picks the 64-bit batch file.
-            bool is64BitProcess = (string.IsNullOrEmpty(System.Environment.GetEnvironmentVariable("PROCESSOR_ARCHITEW6432")) == false);
+            bool isWow64Process = (string.IsNullOrEmpty(System.Environment.GetEnvironmentVariable("PROCESSOR_ARCHITEW6432")) == false);
             string assemblypath = Path.GetDirectoryName(this.Context.Parameters["assemblypath"]);
 
             try
             {
-                string xmlFilePath = assemblypath + "\\" + ((is64BitProcess == true) ? "SSTaskAdd64.bat" : "SSTaskAdd.bat");
+                string xmlFilePath = assemblypath + "\\" + ((isWow64Process == true) ? "SSTaskAdd64.bat" : "SSTaskAdd.bat");
 
                 // Waits for the batch file to finish so the tasks exist before base install
                 // handling continues; any failure is ignored and does not stop the install.
