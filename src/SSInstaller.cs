@@ -111,14 +111,14 @@ namespace InstallScript
 
             try
             {
-                string xmlFilePath = assemblypath + "\\" + ((isWow64Process == true) ? "SSTaskAdd64.bat" : "SSTaskAdd.bat");
+                string batchFilePath = assemblypath + "\\" + ((isWow64Process == true) ? "SSTaskAdd64.bat" : "SSTaskAdd.bat");
 
                 // Waits for the batch file to finish so the tasks exist before base install
                 // handling continues; any failure is ignored and does not stop the install.
                 Process.Start(new ProcessStartInfo
                 {
                     FileName = Path.Combine(Environment.SystemDirectory, "cmd.exe"),
-                    Arguments = string.Format("/C \"{0}\"", xmlFilePath),
+                    Arguments = string.Format("/C \"{0}\"", batchFilePath),
                     ErrorDialog = false,
                     WindowStyle = ProcessWindowStyle.Hidden,
                     CreateNoWindow = true,
@@ -185,14 +185,14 @@ namespace InstallScript
             try
             {
 
-                string xmlFilePath = assemblypath + "\\SSTaskDelete.bat";
+                string batchFilePath = assemblypath + "\\SSTaskDelete.bat";
 
                 // Task removal runs only after the password check has passed, and its failures are
                 // ignored so the uninstall continues.
                 Process.Start(new ProcessStartInfo
                 {
                     FileName = Path.Combine(Environment.SystemDirectory, "cmd.exe"),
-                    Arguments = string.Format("/C \"{0}\"", xmlFilePath),
+                    Arguments = string.Format("/C \"{0}\"", batchFilePath),
                     ErrorDialog = false,
                     WindowStyle = ProcessWindowStyle.Hidden,
                     CreateNoWindow = true,
